@@ -69,4 +69,12 @@ namespace ResticRunner
             throw new ResticException(exitCode, message ?? $"Restic exited with exit code {exitCode}.");
         }
     }
+
+    public class ResticRepositoryDoesNotExistException(string message) : ResticException(message);
+
+    public class ResticLockFailedException(string message) : ResticException(message);
+
+    public class ResticWrongPasswordException(string message) : ResticException(message);
+
+    public class ResticInterruptedException(string message) : ResticException(message);
 }

@@ -27,9 +27,6 @@ public partial class ResticProc : IResticProc
     public IAsyncEnumerable<CheckMessageModel> CheckAsync(ResticConfiguration config, ResticCheck args,
         CancellationToken cancellationToken = default) => this.ReadAsync(config, args, cancellationToken);
 
-    public IAsyncEnumerable<DiffMessageModel> DiffAsync(ResticConfiguration config, ResticDiff args,
-        CancellationToken cancellationToken = default) => this.ReadAsync(config, args, cancellationToken);
-
     public IAsyncEnumerable<CopyMessageModel> CopyAsync(ResticConfiguration config, ResticCopy args,
         CancellationToken cancellationToken = default) => this.ReadAsync(config, args, cancellationToken);
 

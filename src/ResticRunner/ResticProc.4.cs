@@ -75,18 +75,25 @@ namespace ResticRunner
             // The forget output is read to the end before parsing because it is a single JSON
             // array, possibly split across lines; lines are concatenated without separators. No
             // entry is yielded until the whole array has been parsed.
+            if (sb.Length == 0)
+            {
+                // restic prints nothing when it fails: its exit code and error tell why.
+                _ = await r.WaitAsync(true, cancellationToken);
+            }
+
             var d = System.Text.Json.JsonDocument.Parse(sb.ToString());
             var entries = d.RootElement.EnumerateArray();
             var result = new List<ForgetEntry>();
             foreach (var entry in entries)
             {
-                // A group with no "remove" or "keep" property gives an empty array rather than
-                // failing; snapshots that deserialize to null are dropped.
-                var forgotEntries = entry.TryGetProperty("remove", out var forgotList) ? forgotList.EnumerateArray() : [];
+                // A group with no "remove" or "keep" array (restic prints null for an empty one)
+                // gives an empty array rather than failing; snapshots that deserialize to null are
+                // dropped.
+                var forgotEntries = entry.TryGetProperty("remove", out var forgotList) && forgotList.ValueKind == System.Text.Json.JsonValueKind.Array ? forgotList.EnumerateArray() : [];
 
                 var removed = forgotEntries.Select(f => System.Text.Json.JsonSerializer.Deserialize<ResticCommon.Models.SnapshotModel>(f, ResticCommon.SourceGenerationContext.Default.SnapshotModel)).Where(sn => sn is not null).Cast<ResticCommon.Models.SnapshotModel>().ToImmutableArray();
 
-                var keepEntries = entry.TryGetProperty("keep", out var dupeList) ? dupeList.EnumerateArray() : [];
+                var keepEntries = entry.TryGetProperty("keep", out var dupeList) && dupeList.ValueKind == System.Text.Json.JsonValueKind.Array ? dupeList.EnumerateArray() : [];
 
                 var kept = keepEntries.Select(f => System.Text.Json.JsonSerializer.Deserialize<ResticCommon.Models.SnapshotModel>(f, ResticCommon.SourceGenerationContext.Default.SnapshotModel)).Where(sn => sn is not null).Cast<ResticCommon.Models.SnapshotModel>().ToImmutableArray();
 

@@ -227,7 +227,7 @@ public partial class ResticProc : ResticRunner.IResticProc
                             FilesSkipped = SetType.Where(q => q.Name == "files_skipped").Select(q => q.Value.GetInt32()).FirstOrDefault(),
                             FilesChanged = SetType.Where(q => q.Name == "files_changed").Select(q => q.Value.GetInt32()).FirstOrDefault(),
                             FilesUnmodified = SetType.Where(q => q.Name == "files_unmodified").Select(q => q.Value.GetInt32()).FirstOrDefault(),
-                            FilesProcessed = SetType.Where(q => q.Name == "total_files_processed").Select(q => q.Value.GetInt32()).FirstOrDefault()
+                            TotalFiles = SetType.Where(q => q.Name == "total_files_processed").Select(q => q.Value.GetInt32()).FirstOrDefault()
                         };
                         break;
 

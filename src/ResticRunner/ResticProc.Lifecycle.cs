@@ -110,26 +110,6 @@ public partial class ResticProc
         await runner.WaitAsync(true, cancellationToken);
     }
 
-    public async IAsyncEnumerable<KeyModel> KeyList(ResticConfiguration config, ResticKeyList args, [EnumeratorCancellation] CancellationToken cancellationToken = default)
-    {
-        if (config == null)
-            throw new ArgumentNullException(nameof(config));
-
-        using Runner runner = new(this, config, true);
-        runner.AddArgument("key");
-        runner.AddArgument("list");
-        AddCommon(runner, args, true);
-        runner.Start(cancellationToken);
-
-        // The output is read as a JSON array and each key is yielded as soon as it is parsed.
-        await foreach (KeyModel key in runner.ReadOutputAsArrayAsync(SourceGenerationContext.Default.KeyModel, default).WithCancellation(cancellationToken))
-            yield return key;
-
-        // This runs only after every key has been yielded, so process errors surface at the end of
-        // enumeration.
-        await runner.WaitAsync(true, cancellationToken);
-    }
-
     public async IAsyncEnumerable<StructModel> Ls(ResticConfiguration config, ResticLs args, [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
         using Runner runner = new(this, config, true);

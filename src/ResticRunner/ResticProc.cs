@@ -181,9 +181,9 @@ namespace ResticRunner
       AddCommon(runner, args);
       if (args.ReadDataSubset != null)
       {
-        // Values of 100 or more are clamped to "100%"; smaller values are passed as the bare
-        // number, formatted with the invariant culture.
-        runner.AddArgument("--read-data-subset", args.ReadDataSubset >= 100 ? "100%" : args.ReadDataSubset);
+        // Values of 100 or more are clamped to "100%"; smaller values are passed as a percentage,
+        // formatted with the invariant culture.
+        runner.AddArgument("--read-data-subset", args.ReadDataSubset >= 100 ? "100%" : FormattableString.Invariant($"{args.ReadDataSubset}%"));
       }
 
       runner.Start(cancellationToken);
@@ -221,7 +221,10 @@ namespace ResticRunner
       using Runner runner = new(this, config);
       runner.AddArgument("find");
       AddCommon(runner, args);
-      runner.AddArgument(args.Pattern);
+      foreach (string pattern in args.Pattern)
+      {
+        runner.AddArgument(pattern);
+      }
 
       runner.Start(cancellationToken);
       await foreach (var model in runner.ReadOutputAsArrayAsync(ResticCommon.SourceGenerationContext.Default.FindFileModel, cancellationToken))
@@ -303,106 +306,6 @@ namespace ResticRunner
       await runner.WaitAsync(true, cancellationToken);
     }
 
-    public async IAsyncEnumerable<StructModel> Ls(
-      ResticConfiguration config,
-      ResticLs args,
-      [EnumeratorCancellation] CancellationToken cancellationToken = default)
-    {
-      ArgumentNullException.ThrowIfNull(config);
-      using Runner runner = new(this, config);
-      runner.AddArgument("ls");
-      AddCommon(runner, args);
-      runner.AddArgument(args.Snapshot);
-      if (!string.IsNullOrWhiteSpace(args.Directory))
-      {
-        runner.AddArgument(args.Directory);
-      }
-
-      Dictionary<Guid, StructModel> elements = new();
-      runner.Start(cancellationToken);
-      // Weak references let elements that were skipped be collected if nothing else holds them;
-      // only the ones still alive are yielded later.
-      List<WeakReference<StructModel>> loadingSwap = new();
-      await foreach (string json in runner.ReadOutputAsLinesAsync().WithCancellation(cancellationToken))
-      {
-        StructModel element = JsonSerializer.Deserialize(json, ResticCommon.SourceGenerationContext.Default.StructModel);
-        if (args.PreloadStructs)
-        {
-          elements[element.Guid] = element;
-        }
-        else
-        {
-          // When structs are not preloaded, an element that fails the filter is set aside. After
-          // the next element that is yielded, the set-aside ones are checked again.
-          if (argsLoadingStruct(element))
-          {
-            elements[element.Guid] = element;
-          }
-          else
-          {
-            loadingSwap.Add(new WeakReference<StructModel>(element));
-            continue;
-          }
-        }
-        yield return element;
-        if (!args.PreloadStructs)
-        {
-          foreach (WeakReference<StructModel> weakRef in loadingSwap)
-          {
-            if (weakRef.TryGetTarget(out StructModel loadedElement))
-            {
-              if (argsLoadingStruct(loadedElement))
-              {
-                elements[loadedElement.Guid] = loadedElement;
-                yield return loadedElement;
-              }
-            }
-          }
-          // The swap list is cleared after each yielded element, so a held-back element gets only
-          // one more chance.
-          loadingSwap.Clear();
-        }
-      }
-
-      await runner.WaitAsync(true, cancellationToken);
-      foreach ((_, StructModel element) in elements)
-      {
-        // Child loading is given a delegate that always returns false, and only after the process
-        // has exited, when no more output can arrive.
-        element.AttachChildLoadedDelegate((e) => false);
-        element.BeginChildren();
-      }
-      bool argsLoadingStruct(StructModel element)
-      {
-        // Only Suid and "Guid" struct types can pass. A null Structs list accepts both; otherwise
-        // the match ignores case.
-        if (element.StructType != StructModelType.Suid && element.StructType != "Guid")
-        {
-          return false;
-        }
-        return args.Structs == null || args.Structs.Contains(element.StructType, StringComparer.OrdinalIgnoreCase);
-      }
-    }
-
-    public async IAsyncEnumerable<ForgetEntry> Forget(
-      ResticConfiguration config,
-      ResticForget args,
-      [EnumeratorCancellation] CancellationToken cancellationToken = default)
-    {
-      ArgumentNullException.ThrowIfNull(config);
-      using Runner runner = new(this, config);
-      runner.AddArgument("forget");
-      AddCommon(runner, args);
-      runner.AddArgument(args.Snapshots);
-
-      runner.Start(cancellationToken);
-      await foreach (ForgetEntry entry in runner.ReadOutputAsArrayAsync(ResticCommon.SourceGenerationContext.Default.ForgetEntry, cancellationToken))
-      {
-        yield return entry;
-      }
-      await runner.WaitAsync(true, cancellationToken);
-    }
-
     public async IAsyncEnumerable<string> Prune(
       ResticConfiguration config,
       ResticPrune args,
@@ -452,6 +355,7 @@ namespace ResticRunner
       // name is the paths joined by Path.Combine, e.g. ["a","b"] gives "a/b" on Linux.
       runner.AddArgument("--stdin-from-command");
       runner.AddArgument("--stdin-filename", Path.Combine(paths));
+      runner.AddArgument("--");
       runner.AddArgument("tar");
       runner.AddArgument("-c");
       foreach (string path in paths)
@@ -459,10 +363,11 @@ namespace ResticRunner
         runner.AddArgument(path);
       }
       runner.Start(cancellationToken);
-      await foreach (var output in runner.ReadOutputAsArrayAsync(ResticCommon.SourceGenerationContext.Default.BackupMessageModel, cancellationToken))
+      await foreach (string line in runner.ReadOutputAsLinesAsync().WithCancellation(cancellationToken))
       {
-        yield return output;
+        yield return JsonSerializer.Deserialize(line, ResticCommon.SourceGenerationContext.Default.BackupMessageModel);
       }
+      await runner.WaitAsync(true, cancellationToken);
     }
 
     public async IAsyncEnumerable<RestoreMessageModel> Restore(
@@ -482,9 +387,9 @@ namespace ResticRunner
       runner.AddArgument(args.Snapshot);
 
       runner.Start(cancellationToken);
-      await foreach (RestoreMessageModel output in runner.ReadOutputAsArrayAsync(ResticCommon.SourceGenerationContext.Default.RestoreMessageModel, cancellationToken))
+      await foreach (string line in runner.ReadOutputAsLinesAsync().WithCancellation(cancellationToken))
       {
-        yield return output;
+        yield return JsonSerializer.Deserialize(line, ResticCommon.SourceGenerationContext.Default.RestoreMessageModel);
       }
       await runner.WaitAsync(true, cancellationToken);
     }
@@ -670,7 +575,7 @@ namespace ResticRunner
       runner.AddArgument("--json");
       if (!string.IsNullOrWhiteSpace(args.Path)) { runner.AddArgument("--path", args.Path); }
       if (!string.IsNullOrWhiteSpace(args.Host)) { runner.AddArgument("--host", args.Host); }
-      if (args.Tags?.Length > 0) { runner.AddArgument("--tags", string.Join(",", args.Tags)); }
+      if (args.Tags?.Length > 0) { runner.AddArgument("--tag", string.Join(",", args.Tags)); }
       if (args.Add?.Length > 0) { runner.AddArgument("--add", string.Join(",", args.Add)); }
       if (args.Remove?.Length > 0) { runner.AddArgument("--remove", string.Join(",", args.Remove)); }
       if (args.Set?.Length > 0) { runner.AddArgument("--set", string.Join(",", args.Set)); }
@@ -716,7 +621,7 @@ namespace ResticRunner
       private object _lockErrors = new();
       public event EventHandler<DataReceivedEventArgs> ErrorDataReceived;
 
-      public Runner(ResticProc parent, ResticConfiguration config, bool readOutput = true)
+      public Runner(ResticProc parent, ResticConfiguration config, bool keepOpen = true)
       {
         _info.Environment["RESTIC_REPOSITORY"] = config.Repository;
         // The password goes in the environment, not the arguments; entries in config.Environment
@@ -730,7 +635,7 @@ namespace ResticRunner
           }
         }
         _info.UseShellExecute = false;
-        _info.RedirectStandardOutput = readOutput;
+        _info.RedirectStandardOutput = keepOpen;
         _info.RedirectStandardError = true;
         // stdin is redirected so that cancellation can write Ctrl+C (char 3) to the process.
         _info.RedirectStandardInput = true;
@@ -849,23 +754,37 @@ namespace ResticRunner
         return new AsyncStreamReader(_proc.StandardOutput);
       }
 
-      public IAsyncEnumerable<T> ReadOutputAsArrayAsync<T>(JsonTypeInfo<T> typeInfo, CancellationToken cancellationToken = default)
+      public async IAsyncEnumerable<T> ReadOutputAsArrayAsync<T>(JsonTypeInfo<T> typeInfo, [EnumeratorCancellation] CancellationToken cancellationToken = default)
       {
         if (_proc == null) { throw new InvalidOperationException("Process not prepared."); }
         if (!_started) { throw new InvalidOperationException("Process not started."); }
         if (!_proc.StartInfo.RedirectStandardOutput) { throw new InvalidOperationException("RedirectStandardOutput is false."); }
         // This parses stdout as one top-level JSON array and yields items as they arrive. Commands
         // that print one JSON object per line use ReadOutputAsLinesAsync instead.
-        return JsonSerializer.DeserializeAsyncEnumerable(_proc.StandardOutput.BaseStream, typeInfo, cancellationToken);
+        await using var items = JsonSerializer.DeserializeAsyncEnumerable(_proc.StandardOutput.BaseStream, typeInfo, cancellationToken).GetAsyncEnumerator(cancellationToken);
+        while (true)
+        {
+          try
+          {
+            if (!await items.MoveNextAsync()) { yield break; }
+          }
+          catch (JsonException)
+          {
+            // restic prints no JSON when it fails: its exit code and error tell why.
+            await WaitAsync(true, cancellationToken);
+            throw;
+          }
+          yield return items.Current;
+        }
       }
 
-      public async Task<int> WaitAsync(bool throwOnError = true, CancellationToken cancellationToken = default)
+      public async Task<int> WaitAsync(bool throwOnExitCode = true, CancellationToken cancellationToken = default)
       {
         if (_proc == null) { throw new InvalidOperationException("Process not started."); }
         await _proc.WaitForExitAsync(cancellationToken);
         // An exit code of zero does not stop the call; ResticException decides which codes are
         // fatal. The collected stderr becomes the message, or "Unknown error" if there was none.
-        if (throwOnError) { ResticException.ThrowIfFatalError(_proc.ExitCode, ExtractErrors() ?? "Unknown error"); }
+        if (throwOnExitCode) { ResticException.ThrowIfFatalError(_proc.ExitCode, ExtractErrors() ?? "Unknown error"); }
         return _proc.ExitCode;
       }
 
