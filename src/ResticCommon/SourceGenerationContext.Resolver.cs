@@ -2,7 +2,6 @@
 // that the checked-in pieces (.2, .3, .4) do not hold; the generator is off for this project.
 // The types with a Create_ method get their generated contract, every other type is resolved by
 // reflection.
-#pragma warning disable CS8618
 
 using ResticCommon.Models;
 using System;

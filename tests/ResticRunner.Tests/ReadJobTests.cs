@@ -1,4 +1,3 @@
-using System.Formats.Tar;
 using System.IO.Compression;
 using System.Text;
 using ResticCommon.Commands;
@@ -124,23 +123,12 @@ public class ReadJobTests(TwoSnapshots repo) : IClassFixture<TwoSnapshots>
     [Fact]
     public async Task Dump_HandsAFileOrAnArchiveToTheCallback()
     {
-        async Task<byte[]> Dump(ResticDumpFormat format, string file)
-        {
-            var bytes = new MemoryStream();
-            await repo.Proc.Dump(repo.Config, new ResticDump { Snapshot = repo.First, File = file, Format = format }, (s, ct) => s.CopyToAsync(bytes, ct));
-            bytes.Position = 0;
-            return bytes.ToArray();
-        }
+        Task<byte[]> Dump(ResticDumpFormat format, string file) =>
+            repo.DumpAsync(new ResticDump { Snapshot = repo.First, File = file, Format = format });
 
         Assert.Equal("hello", Encoding.UTF8.GetString(await Dump(ResticDumpFormat.Raw, D + "/a.txt")));
 
-        using var tar = new TarReader(new MemoryStream(await Dump(ResticDumpFormat.Tar, D + "/sub")));
-        var names = new List<string>();
-        while (tar.GetNextEntry() is { } entry)
-        {
-            names.Add(entry.Name);
-        }
-        Assert.Contains((D + "/sub/b.txt")[1..], names);
+        Assert.Contains((D + "/sub/b.txt")[1..], Repository.TarEntryNames(await Dump(ResticDumpFormat.Tar, D + "/sub")));
 
         using var zip = new ZipArchive(new MemoryStream(await Dump(ResticDumpFormat.Zip, D)));
         Assert.Contains(zip.Entries, e => e.FullName == (D + "/a.txt")[1..]);

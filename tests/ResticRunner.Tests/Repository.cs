@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Formats.Tar;
 using ResticCommon;
 using ResticCommon.Commands;
 using ResticCommon.Models;
@@ -53,6 +54,27 @@ public class Repository : IDisposable
         return messages.OfType<BackupSummaryModel>().Single().SnapshotId;
     }
 
+    /// <summary>
+    /// What restic dump hands to the callback.
+    /// </summary>
+    public async Task<byte[]> DumpAsync(ResticDump args)
+    {
+        var bytes = new MemoryStream();
+        await Proc.Dump(Config, args, (s, ct) => s.CopyToAsync(bytes, ct));
+        return bytes.ToArray();
+    }
+
+    public static List<string> TarEntryNames(byte[] tar)
+    {
+        using var reader = new TarReader(new MemoryStream(tar));
+        var names = new List<string>();
+        while (reader.GetNextEntry() is { } entry)
+        {
+            names.Add(entry.Name);
+        }
+        return names;
+    }
+
     public void Dispose() => Directory.Delete(Folder, true);
 }
 
@@ -63,13 +85,7 @@ public class RecordingProc(bool useCache = true, bool useLock = true) : ResticPr
 {
     public List<string[]> Arguments { get; } = [];
 
-    public Process Last { get; private set; }
-
-    protected override void OnProcessCreated(Process process)
-    {
-        Arguments.Add(process.StartInfo.ArgumentList.ToArray());
-        Last = process;
-    }
+    protected override void OnProcessCreated(Process process) => Arguments.Add(process.StartInfo.ArgumentList.ToArray());
 }
 
 /// <summary>

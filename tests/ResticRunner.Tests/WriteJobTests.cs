@@ -1,4 +1,3 @@
-using System.Formats.Tar;
 using ResticCommon;
 using ResticCommon.Commands;
 using ResticCommon.Models;
@@ -31,16 +30,8 @@ public sealed class WriteJobTests : IDisposable
         var snapshot = Assert.Single(await Snapshots());
         Assert.Equal(summary.SnapshotId, snapshot.Id);
         Assert.Equal(["tar"], snapshot.Tags);
-        var tar = new MemoryStream();
-        await repo.Proc.Dump(repo.Config, new ResticDump { Snapshot = snapshot.Id, File = name }, (s, ct) => s.CopyToAsync(tar, ct));
-        tar.Position = 0;
-        using var reader = new TarReader(tar);
-        var names = new List<string>();
-        while (reader.GetNextEntry() is { } entry)
-        {
-            names.Add(entry.Name);
-        }
-        Assert.Contains(name + "/sub/b.txt", names);
+        var tar = await repo.DumpAsync(new ResticDump { Snapshot = snapshot.Id, File = name });
+        Assert.Contains(name + "/sub/b.txt", Repository.TarEntryNames(tar));
     }
 
     [Fact]
