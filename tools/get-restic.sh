@@ -1,5 +1,5 @@
 #!/bin/sh
-# Fetches restic 0.18 (Debian trixie's package) into tools/linux-x64/restic, the path that
+# Fetches restic 0.19 (Debian forky's package) into tools/linux-x64/restic, the path that
 # ResticProc looks for. The machine's own apt setup is left untouched: apt runs with its own
 # sources file, state and cache below a temporary folder.
 set -e
@@ -15,7 +15,7 @@ mirror=$(cat /etc/apt/sources.list.d/*.sources 2>/dev/null | sed -n 's/^URIs: *\
 work=$(mktemp -d)
 trap 'rm -rf "$work"' EXIT
 mkdir -p "$work/lists/partial" "$work/archives/partial" "$work/etc/preferences.d" "$work/etc/sources.list.d"
-echo "deb [signed-by=/usr/share/keyrings/debian-archive-keyring.gpg] $mirror trixie main" > "$work/etc/sources.list"
+echo "deb [signed-by=/usr/share/keyrings/debian-archive-keyring.gpg] $mirror forky main" > "$work/etc/sources.list"
 opts="-o Dir::Etc=$work/etc -o Dir::Etc::sourcelist=$work/etc/sources.list -o Dir::Etc::sourceparts=$work/etc/sources.list.d
   -o Dir::Etc::preferencesparts=$work/etc/preferences.d -o Dir::State=$work -o Dir::State::lists=$work/lists
   -o Dir::State::status=/dev/null -o Dir::Cache=$work -o Dir::Cache::archives=$work/archives -o Debug::NoLocking=1 -o APT::Sandbox::User=root"

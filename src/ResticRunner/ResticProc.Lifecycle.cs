@@ -76,9 +76,11 @@ public partial class ResticProc
 
         StringBuilder sb = new();
         // The output is collected in full before parsing because it is deserialized as one JSON
-        // list, not line by line.
+        // list, not line by line. restic prints its "warning: running prune without a cache" on
+        // stdout after the list, even with --quiet, so warning lines are left out.
         await foreach (string line in runner.ReadOutputAsLinesAsync().WithCancellation(cancellationToken))
-            sb.AppendLine(line);
+            if (!line.StartsWith("warning: "))
+                sb.AppendLine(line);
 
         string data = sb.ToString();
         List<ForgetEntry> forgets;

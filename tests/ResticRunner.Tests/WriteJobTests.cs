@@ -20,18 +20,15 @@ public sealed class WriteJobTests : IDisposable
     [Fact]
     public async Task Backup_StoresATarOfThePathsAsOneFile()
     {
-        // restic 0.18.0 takes no folder in the stored file's name, so the path is one relative name.
-        string name = Path.GetFileName(repo.Folder);
-        Directory.Move(repo.Data, name);
-        var messages = await repo.Proc.Backup(repo.Config, new ResticBackup { Paths = [name], Tags = ["tar"] }).ToListAsync();
-        Directory.Delete(name, true);
+        var messages = await repo.Proc.Backup(repo.Config, new ResticBackup { Paths = [repo.Data], Tags = ["tar"] }).ToListAsync();
 
         var summary = messages.OfType<BackupSummaryModel>().Single();
         var snapshot = Assert.Single(await Snapshots());
         Assert.Equal(summary.SnapshotId, snapshot.Id);
         Assert.Equal(["tar"], snapshot.Tags);
-        var tar = await repo.DumpAsync(new ResticDump { Snapshot = snapshot.Id, File = name });
-        Assert.Contains(name + "/sub/b.txt", Repository.TarEntryNames(tar));
+        var tar = await repo.DumpAsync(new ResticDump { Snapshot = snapshot.Id, File = repo.Data });
+        // tar stores the absolute path without its leading '/'.
+        Assert.Contains(repo.Data[1..] + "/sub/b.txt", Repository.TarEntryNames(tar));
     }
 
     [Fact]
@@ -53,7 +50,8 @@ public sealed class WriteJobTests : IDisposable
         string second = await repo.BackupAsync();
         string third = await repo.BackupAsync();
 
-        var groups = await repo.Proc.Forget(repo.Config, new ResticForget { KeepLast = 2, Prune = true }).ToListAsync();
+        // Without the cache, restic warns on stdout after the JSON when it prunes.
+        var groups = await new ResticProc(useCache: false, useLock: true).Forget(repo.Config, new ResticForget { KeepLast = 2, Prune = true }).ToListAsync();
 
         var group = Assert.Single(groups);
         Assert.Equal([third, second], group.Keep.Select(s => s.Id));
