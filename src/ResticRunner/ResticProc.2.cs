@@ -193,7 +193,7 @@ public partial class ResticProc : IResticProc
 
             // Every non-blank stdout line must be a JSON object with a string "message_type".
             // Otherwise Parse or GetProperty throws and the enumeration ends.
-            var lineData = JsonDocument.Parse(line);
+            using var lineData = JsonDocument.Parse(line);
 
             var item = lineData.RootElement;
 

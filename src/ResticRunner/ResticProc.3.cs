@@ -106,7 +106,7 @@ public partial class ResticProc : IResticProc
             // this shape become messages, and every other line of copy output is skipped, because
             // copy is run without --json.
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(
-                @"^snapshot (?<id>[0-9a-fA-F]{8}) of \[(?<folders>[^\[\]]+)\] at (?<time>\d\d\d\d-\d\d-\d\d \d\d:\d\d:\d\d.\d+ \+\d\d\d\d) \w+ by (?<user>.+)@(?<host>.+)$");
+                @"^snapshot (?<id>[0-9a-fA-F]{8}) of \[(?<folders>[^\[\]]+)\] at (?<time>\d\d\d\d-\d\d-\d\d \d\d:\d\d:\d\d.\d+ [+-]\d\d\d\d) \S+ by (?<user>.+)@(?<host>.+)$");
             await using (ConfiguredCancelableAsyncEnumerable<string>.Enumerator enumerator = proc!.ReadOutputAsLinesAsync()
                              .WithCancellation(cancellationToken)
                              .GetAsyncEnumerator())

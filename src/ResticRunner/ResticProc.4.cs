@@ -81,7 +81,7 @@ namespace ResticRunner
                 _ = await r.WaitAsync(true, cancellationToken);
             }
 
-            var d = System.Text.Json.JsonDocument.Parse(sb.ToString());
+            using var d = System.Text.Json.JsonDocument.Parse(sb.ToString());
             var entries = d.RootElement.EnumerateArray();
             var result = new List<ForgetEntry>();
             foreach (var entry in entries)
@@ -131,17 +131,17 @@ namespace ResticRunner
             }
 
             // A value equal to DateTimeOffset.MinValue counts as unset, so no flag is passed.
-            // Bounds are sent as UTC in the same format, for example 2024-03-01 14:05:00.
+            // Bounds are sent in local time, as restic reads them, for example 2024-03-01 14:05:00.
             if (args.Newest is not null && args.Newest.Value > DateTimeOffset.MinValue)
             {
                 r.AddArgument("-N");
-                r.AddArgument(args.Newest.Value.UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                r.AddArgument(args.Newest.Value.LocalDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
             }
 
             if (args.Oldest is not null && args.Oldest.Value > DateTimeOffset.MinValue)
             {
                 r.AddArgument("-O");
-                r.AddArgument(args.Oldest.Value.UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                r.AddArgument(args.Oldest.Value.LocalDateTime.ToString("yyyy-MM-dd HH:mm:ss"));
             }
 
             // Patterns must come after the common options, since they are positional arguments.
@@ -224,7 +224,7 @@ namespace ResticRunner
                 // Each output line must be a complete JSON object with a "message_type" property;
                 // otherwise parsing or GetProperty throws. Message types other than "change" and
                 // "statistics" are skipped.
-                var doc = System.Text.Json.JsonDocument.Parse(l);
+                using var doc = System.Text.Json.JsonDocument.Parse(l);
 
                 var msgType = doc.RootElement.GetProperty("message_type").GetString();
                 if (msgType == "change")

@@ -67,7 +67,7 @@ public partial class ResticProc : ResticRunner.IResticProc
         runner.AddArgument("prune");
         AddCommon(runner, args, true);
 
-        runner.Start();
+        runner.Start(cancellationToken);
 
         await foreach (var line in runner.ReadOutputAsLinesAsync().WithCancellation(cancellationToken))
             yield return line;
@@ -90,10 +90,10 @@ public partial class ResticProc : ResticRunner.IResticProc
         if (args.Exclude.Any())
             foreach (var item in args.Exclude)
                 runner.AddArgument("--exclude", item);
-        if (args.Local != null) runner.AddArgument("--json", args.Local.Directory);
+        if (args.Local != null) runner.AddArgument("--target", args.Local.Directory);
         if (!String.IsNullOrWhiteSpace(args.Target)) runner.AddArgument("--target", args.Target);
 
-        runner.Start();
+        runner.Start(cancellationToken);
 
         await foreach (var line in runner.ReadOutputAsLinesAsync().WithCancellation(cancellationToken))
         {

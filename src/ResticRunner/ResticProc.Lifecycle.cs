@@ -72,7 +72,7 @@ public partial class ResticProc
         if (args.Prune)
             runner.AddArgument("--prune");
 
-        runner.Start();
+        runner.Start(cancellationToken);
 
         StringBuilder sb = new();
         // The output is collected in full before parsing because it is deserialized as one JSON

@@ -637,7 +637,7 @@ namespace ResticRunner
         _info.UseShellExecute = false;
         _info.RedirectStandardOutput = keepOpen;
         _info.RedirectStandardError = true;
-        // stdin is redirected so that cancellation can write Ctrl+C (char 3) to the process.
+        // stdin is redirected, so restic never reads the caller's console.
         _info.RedirectStandardInput = true;
         _parent = parent;
       }
@@ -648,15 +648,19 @@ namespace ResticRunner
         return "./tools/linux-x64/restic";
       }
 
+      [DllImport("libc")]
+      private static extern int kill(int pid, int sig);
+
       private void OnCancel()
       {
         if (_proc != null)
         {
           try
           {
-            // This asks restic to stop instead of killing it. Errors are swallowed because the
-            // process may already have exited or closed stdin.
-            _proc.StandardInput.Write((char)3);
+            // SIGINT asks restic to stop instead of killing it, so that it removes its lock; Windows
+            // has no signal to send, so there it is killed. Errors are swallowed because the process
+            // may already have exited.
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) { _proc.Kill(); } else { kill(_proc.Id, 2); }
           }
           catch { }
         }

@@ -118,6 +118,11 @@ public class ReadJobTests(TwoSnapshots repo) : IClassFixture<TwoSnapshots>
         Assert.False(Directory.Exists(Path.Combine(target + D, "sub")));
         Assert.Contains(messages, m => m.BytesRestored == 10);
         Assert.Contains(messages, m => m.TotalBytes == 10);
+
+        // Local: restore into the folder of that file.
+        string local = Path.Combine(repo.Folder, "restore-" + Guid.NewGuid());
+        await repo.Proc.RestoreAsync(repo.Config, new ResticRestore { Snapshot = repo.First, Local = new FileInfo(Path.Combine(local, "restore.log")) }).ToListAsync();
+        Assert.Equal("hello", File.ReadAllText(Path.Combine(local + D, "a.txt")));
     }
 
     [Fact]
@@ -184,5 +189,37 @@ public class ReadJobTests(TwoSnapshots repo) : IClassFixture<TwoSnapshots>
         await proc.CheckAsync(repo.Config, new ResticCheck { ReadDataMB = 1 }).ToListAsync();
 
         Assert.Equal(["50%", "100%", "--read-data", "1M"], proc.Arguments.Select(a => a.Last()));
+    }
+}
+
+/// <summary>
+/// Runs alone, after the others: it moves this process, and the restic that it starts, five hours
+/// west of Greenwich.
+/// </summary>
+[CollectionDefinition(nameof(WestOfGreenwich), DisableParallelization = true)]
+public class WestOfGreenwich;
+
+[Collection(nameof(WestOfGreenwich))]
+public class LocalTimeTests
+{
+    [Fact]
+    public async Task FindAsync_SendsTheBoundsInLocalTime()
+    {
+        string zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Etc/GMT+5");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            using var repo = new Repository();
+            await repo.BackupAsync();
+
+            // a.txt was written just now, after this bound.
+            Assert.Empty(await repo.Proc.FindAsync(repo.Config, new ResticFind { Pattern = ["a.txt"], Newest = DateTimeOffset.Now.AddMinutes(-30) }).ToListAsync());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
     }
 }

@@ -85,7 +85,14 @@ public class RecordingProc(bool useCache = true, bool useLock = true) : ResticPr
 {
     public List<string[]> Arguments { get; } = [];
 
+    /// <summary>
+    /// Each restic process, held apart from the one that ResticProc disposes.
+    /// </summary>
+    public List<Process> Started { get; } = [];
+
     protected override void OnProcessCreated(Process process) => Arguments.Add(process.StartInfo.ArgumentList.ToArray());
+
+    protected override void OnProcessStarted(Process process) => Started.Add(Process.GetProcessById(process.Id));
 }
 
 /// <summary>

@@ -29,6 +29,8 @@ public sealed class WriteJobTests : IDisposable
         var tar = await repo.DumpAsync(new ResticDump { Snapshot = snapshot.Id, File = repo.Data });
         // tar stores the absolute path without its leading '/'.
         Assert.Contains(repo.Data[1..] + "/sub/b.txt", Repository.TarEntryNames(tar));
+        // restic prints nothing on stdout when it fails: its exit code tells.
+        await Assert.ThrowsAsync<ResticRepositoryDoesNotExistException>(() => repo.Proc.Backup(repo.ConfigFor("none"), new ResticBackup { Paths = [repo.Data] }).ToListAsync().AsTask());
     }
 
     [Fact]
@@ -94,6 +96,31 @@ public sealed class WriteJobTests : IDisposable
     }
 
     [Fact]
+    public async Task Cancel_StopsTheRunningRestic()
+    {
+        // dump keeps its lock until its 1 MiB is read, so prune waits for the lock until cancelled.
+        File.WriteAllBytes(Path.Combine(repo.Data, "big"), new byte[1 << 20]);
+        await repo.BackupAsync();
+
+        await repo.Proc.Dump(repo.Config, new ResticDump { Snapshot = "latest", File = repo.Data + "/big" }, async (stream, ct) =>
+        {
+            await stream.ReadExactlyAsync(new byte[1], ct);
+            Func<CancellationToken, IAsyncEnumerable<string>>[] prunes =
+            [
+                t => repo.Proc.Prune(repo.Config, new ResticPrune(), t),
+                t => repo.Proc.PruneCommandAsync(repo.Config, new ResticPrune(), t),
+            ];
+            foreach (var prune in prunes)
+            {
+                using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(1));
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => prune(cancel.Token).ToListAsync().AsTask());
+                Assert.True(repo.Proc.Started.Last().WaitForExit(TimeSpan.FromSeconds(10)));
+            }
+            await stream.CopyToAsync(Stream.Null, ct);
+        });
+    }
+
+    [Fact]
     public async Task Keys_AreAddedListedAndRemoved()
     {
         string id = await repo.Proc.KeyAdd(repo.Config, new ResticKeyAdd { NewPassword = "second" });
@@ -153,6 +180,12 @@ public sealed class WriteJobTests : IDisposable
         Assert.Contains(lines, l => l.OutputText.StartsWith($"snapshot {id[..8]} of ["));
         Assert.Single(await Snapshots(target));
         Assert.Single(await Snapshots(viaEnvironment));
+
+        // A snapshot taken west of Greenwich: restic prints its time with a negative offset.
+        repo.Config.Environment["TZ"] = "Etc/GMT+5";
+        string west = await repo.BackupAsync();
+        var copiedWest = Assert.Single(await repo.Proc.CopyAsync(target, new ResticCopy { FromRepository = repo.Config.Repository, FromPassword = Repository.Password }).ToListAsync());
+        Assert.Equal((west[..8], TimeSpan.FromHours(-5)), (copiedWest.SnapshotShortId, copiedWest.SnapshotTime.Offset));
     }
 
     [Fact]
