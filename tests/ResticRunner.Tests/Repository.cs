@@ -64,6 +64,22 @@ public class Repository : IDisposable
         return bytes.ToArray();
     }
 
+    /// <summary>
+    /// Runs whileLocked while restic dump holds its lock on the repository: a file larger than the
+    /// pipe's buffer keeps dump, and its lock, alive until it is read.
+    /// </summary>
+    public async Task WhileLockedAsync(Func<Task> whileLocked)
+    {
+        File.WriteAllBytes(Path.Combine(Data, "big"), Random.Shared.GetItems<byte>(Enumerable.Range(0, 256).Select(i => (byte)i).ToArray(), 1 << 20));
+        await BackupAsync();
+        await Proc.Dump(Config, new ResticDump { Snapshot = "latest", File = Data + "/big" }, async (stream, ct) =>
+        {
+            await stream.ReadExactlyAsync(new byte[1], ct);
+            await whileLocked();
+            await stream.CopyToAsync(Stream.Null, ct);
+        });
+    }
+
     public static List<string> TarEntryNames(byte[] tar)
     {
         using var reader = new TarReader(new MemoryStream(tar));

@@ -98,13 +98,9 @@ public sealed class WriteJobTests : IDisposable
     [Fact]
     public async Task Cancel_StopsTheRunningRestic()
     {
-        // dump keeps its lock until its 1 MiB is read, so prune waits for the lock until cancelled.
-        File.WriteAllBytes(Path.Combine(repo.Data, "big"), new byte[1 << 20]);
-        await repo.BackupAsync();
-
-        await repo.Proc.Dump(repo.Config, new ResticDump { Snapshot = "latest", File = repo.Data + "/big" }, async (stream, ct) =>
+        // prune waits for dump's lock until it is cancelled.
+        await repo.WhileLockedAsync(async () =>
         {
-            await stream.ReadExactlyAsync(new byte[1], ct);
             Func<CancellationToken, IAsyncEnumerable<string>>[] prunes =
             [
                 t => repo.Proc.Prune(repo.Config, new ResticPrune(), t),
@@ -116,7 +112,6 @@ public sealed class WriteJobTests : IDisposable
                 await Assert.ThrowsAnyAsync<OperationCanceledException>(() => prune(cancel.Token).ToListAsync().AsTask());
                 Assert.True(repo.Proc.Started.Last().WaitForExit(TimeSpan.FromSeconds(10)));
             }
-            await stream.CopyToAsync(Stream.Null, ct);
         });
     }
 
@@ -141,21 +136,16 @@ public sealed class WriteJobTests : IDisposable
     [Fact]
     public async Task Unlock_RemovesLocksOfLiveProcessesOnlyWithRemoveAll()
     {
-        // A file larger than the pipe's buffer keeps dump, and its lock, alive until it is read.
-        File.WriteAllBytes(Path.Combine(repo.Data, "big"), Random.Shared.GetItems<byte>(Enumerable.Range(0, 256).Select(i => (byte)i).ToArray(), 1 << 20));
-        await repo.BackupAsync();
         string locks = Path.Combine(repo.Config.Repository, "locks");
         var counts = new List<int>();
 
-        await repo.Proc.Dump(repo.Config, new ResticDump { Snapshot = "latest", File = repo.Data + "/big" }, async (stream, ct) =>
+        await repo.WhileLockedAsync(async () =>
         {
-            await stream.ReadExactlyAsync(new byte[1], ct);
             counts.Add(Directory.GetFiles(locks).Length);
             await repo.Proc.Unlock(repo.Config, new ResticUnlock());
             counts.Add(Directory.GetFiles(locks).Length);
             await repo.Proc.Unlock(repo.Config, new ResticUnlock { RemoveAll = true });
             counts.Add(Directory.GetFiles(locks).Length);
-            await stream.CopyToAsync(Stream.Null, ct);
         });
 
         Assert.Equal([1, 1, 0], counts);
@@ -172,7 +162,8 @@ public sealed class WriteJobTests : IDisposable
         viaEnvironment.Environment["RESTIC_FROM_REPOSITORY"] = repo.Config.Repository;
         viaEnvironment.Environment["RESTIC_FROM_PASSWORD"] = Repository.Password;
 
-        var copied = await repo.Proc.CopyAsync(target, new ResticCopy { FromRepository = repo.Config.Repository, FromPassword = Repository.Password }).ToListAsync();
+        var fromRepo = new ResticCopy { FromRepository = repo.Config.Repository, FromPassword = Repository.Password };
+        var copied = await repo.Proc.CopyAsync(target, fromRepo).ToListAsync();
         var lines = await repo.Proc.Copy(viaEnvironment, new ResticCopy()).ToListAsync();
 
         var message = Assert.Single(copied);
@@ -184,7 +175,7 @@ public sealed class WriteJobTests : IDisposable
         // A snapshot taken west of Greenwich: restic prints its time with a negative offset.
         repo.Config.Environment["TZ"] = "Etc/GMT+5";
         string west = await repo.BackupAsync();
-        var copiedWest = Assert.Single(await repo.Proc.CopyAsync(target, new ResticCopy { FromRepository = repo.Config.Repository, FromPassword = Repository.Password }).ToListAsync());
+        var copiedWest = Assert.Single(await repo.Proc.CopyAsync(target, fromRepo).ToListAsync());
         Assert.Equal((west[..8], TimeSpan.FromHours(-5)), (copiedWest.SnapshotShortId, copiedWest.SnapshotTime.Offset));
     }
 
