@@ -1,5 +1,6 @@
 // The members of SourceGenerationContext that System.Text.Json's source generator would write and
-// that the checked-in pieces (.2, .3, .4) do not hold; the generator is off for this project.
+// that the checked-in pieces (ForgetEntry.KeyModel, RestoreErrors, RestoreStatusSummary) do not
+// hold; the generator is off for this project.
 // The types with a Create_ method get their generated contract, every other type is resolved by
 // reflection.
 
