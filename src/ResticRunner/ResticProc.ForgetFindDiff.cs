@@ -93,7 +93,7 @@ namespace ResticRunner
 
                 var removed = forgotEntries.Select(f => System.Text.Json.JsonSerializer.Deserialize<ResticCommon.Models.SnapshotModel>(f, ResticCommon.SourceGenerationContext.Default.SnapshotModel)).Where(sn => sn is not null).Cast<ResticCommon.Models.SnapshotModel>().ToImmutableArray();
 
-                var keepEntries = entry.TryGetProperty("keep", out var dupeList) && dupeList.ValueKind == System.Text.Json.JsonValueKind.Array ? dupeList.EnumerateArray() : [];
+                var keepEntries = entry.TryGetProperty("keep", out var keepList) && keepList.ValueKind == System.Text.Json.JsonValueKind.Array ? keepList.EnumerateArray() : [];
 
                 var kept = keepEntries.Select(f => System.Text.Json.JsonSerializer.Deserialize<ResticCommon.Models.SnapshotModel>(f, ResticCommon.SourceGenerationContext.Default.SnapshotModel)).Where(sn => sn is not null).Cast<ResticCommon.Models.SnapshotModel>().ToImmutableArray();
 
@@ -168,10 +168,10 @@ namespace ResticRunner
                 // the next header.
                 if (l.StartsWith("Found matching entries in snapshot "))
                 {
-                    var sniphet = l["Found matching entries in snapshot ".Length..];
+                    var header = l["Found matching entries in snapshot ".Length..];
                     // Splits on " from " with nothing checked; a header without that text leaves
                     // blocks[1] out of range.
-                    var blocks = sniphet.Split(" from ");
+                    var blocks = header.Split(" from ");
 
                     snapshotId = blocks[0];
                     // The header time is taken as local wall-clock time in the invariant

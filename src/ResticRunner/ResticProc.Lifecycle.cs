@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
-using ProcessException = System.InvalidOperationException;
 
 namespace ResticRunner;
 
@@ -98,7 +97,7 @@ public partial class ResticProc
             {
                 // The raw output is included in the message so a malformed response can be
                 // inspected.
-                throw new ProcessException("Cannot deserialize json: " + ex.Message + Environment.NewLine + "Data: " + data);
+                throw new InvalidOperationException("Cannot deserialize json: " + ex.Message + Environment.NewLine + "Data: " + data);
             }
         }
 

@@ -108,7 +108,7 @@ public partial class ResticProc : ResticRunner.IResticProc
             {
                 // Unparseable output is logged and skipped so that one bad line does not stop the
                 // restore stream.
-                b_logger($"Received bad JSON from restore:\n{line}");
+                Log($"Received bad JSON from restore:\n{line}");
                 continue;
             }
 
@@ -217,17 +217,17 @@ public partial class ResticProc : ResticRunner.IResticProc
                         // total_duration is read as fractional seconds, so 1.5 becomes a
                         // 1.5-second TimeSpan. The integer reads throw if a value is fractional or
                         // outside the Int32 range.
-                        var SetType = item.Value.EnumerateObject();
+                        var summaryFields = item.Value.EnumerateObject();
                         yield return new()
                         {
                             MessageType = RestoreMessageModel.MessageTypes.summary,
 
-                            Duration = TimeSpan.FromSeconds(SetType.Where(q => q.Name == "total_duration").Select(q => q.Value.GetDouble()).FirstOrDefault()),
-                            FilesNew = SetType.Where(q => q.Name == "files_new").Select(q => q.Value.GetInt32()).FirstOrDefault(),
-                            FilesSkipped = SetType.Where(q => q.Name == "files_skipped").Select(q => q.Value.GetInt32()).FirstOrDefault(),
-                            FilesChanged = SetType.Where(q => q.Name == "files_changed").Select(q => q.Value.GetInt32()).FirstOrDefault(),
-                            FilesUnmodified = SetType.Where(q => q.Name == "files_unmodified").Select(q => q.Value.GetInt32()).FirstOrDefault(),
-                            TotalFiles = SetType.Where(q => q.Name == "total_files_processed").Select(q => q.Value.GetInt32()).FirstOrDefault()
+                            Duration = TimeSpan.FromSeconds(summaryFields.Where(q => q.Name == "total_duration").Select(q => q.Value.GetDouble()).FirstOrDefault()),
+                            FilesNew = summaryFields.Where(q => q.Name == "files_new").Select(q => q.Value.GetInt32()).FirstOrDefault(),
+                            FilesSkipped = summaryFields.Where(q => q.Name == "files_skipped").Select(q => q.Value.GetInt32()).FirstOrDefault(),
+                            FilesChanged = summaryFields.Where(q => q.Name == "files_changed").Select(q => q.Value.GetInt32()).FirstOrDefault(),
+                            FilesUnmodified = summaryFields.Where(q => q.Name == "files_unmodified").Select(q => q.Value.GetInt32()).FirstOrDefault(),
+                            TotalFiles = summaryFields.Where(q => q.Name == "total_files_processed").Select(q => q.Value.GetInt32()).FirstOrDefault()
                         };
                         break;
 

@@ -48,7 +48,7 @@ namespace ResticCommon.Commands
 
     public static class LoggingExt
     {
-        public static void b_logger(string message) => Trace.WriteLine(message);
+        public static void Log(string message) => Trace.WriteLine(message);
     }
 
     public class ResticInit : ResticCommand
