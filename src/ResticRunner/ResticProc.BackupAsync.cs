@@ -26,10 +26,8 @@ public partial class ResticProc : IResticProc
 
             public async ValueTask<bool> MoveNextAsync()
             {
-                var line = await _reader
+                _currentLine = await _reader
                     .ReadLineAsync(_cancellationToken);
-
-                _currentLine = line;
 
                 // A null from ReadLineAsync means end of stream and ends the enumeration.
                 return _currentLine != null;
@@ -73,7 +71,7 @@ public partial class ResticProc : IResticProc
             runner.AddArgument("--use-fs-snapshot");
         }
 
-        if ((args.Exclude is { Length: > 0 }))
+        if (args.Exclude is { Length: > 0 })
         {
             foreach (var exclude in args.Exclude)
             {
@@ -82,7 +80,7 @@ public partial class ResticProc : IResticProc
             }
         }
 
-        if ((args.IExclude is { Length: > 0 }))
+        if (args.IExclude is { Length: > 0 })
         {
             foreach (var exclude in args.IExclude)
             {
@@ -161,13 +159,11 @@ public partial class ResticProc : IResticProc
             if (!string.IsNullOrWhiteSpace(name) && name.Length >= 2)
             {
                 // Does not contain ':' or '+'.
-#pragma warning disable CA1865
                 if (name.All(char.IsLetterOrDigit))
                 {
                     runner.AddArgument("-o");
                     runner.AddArgument(FormattableString.Invariant($"{name}.connections={args.UploadConcurrency.Value}"));
                 }
-#pragma warning restore CA1865
             }
         }
 
@@ -195,11 +191,7 @@ public partial class ResticProc : IResticProc
             // Otherwise Parse or GetProperty throws and the enumeration ends.
             using var lineData = JsonDocument.Parse(line);
 
-            var item = lineData.RootElement;
-
-            item = item.GetProperty("message_type");
-
-            var messageType = item.GetString();
+            var messageType = lineData.RootElement.GetProperty("message_type").GetString();
 
             // Message types other than status, error, warning and summary are skipped. Error
             // output is still drained for those lines.

@@ -39,12 +39,8 @@ public partial class ResticProc : ResticRunner.IResticProc
             // A malformed line throws here and ends the enumeration. This differs from
             // RestoreAsync, which logs such lines and skips them.
             var json = JsonDocument.Parse(line);
-            var root = json.RootElement;
-
             // Every line must carry struct_type; if it is missing, GetProperty throws.
-            var lineType = root.GetProperty("struct_type");
-
-            var typeStr = lineType.GetString();
+            var typeStr = json.RootElement.GetProperty("struct_type").GetString();
             // Struct types other than snapshot and node are skipped without any message.
             if (typeStr == "snapshot")
             {

@@ -59,7 +59,7 @@ public partial class ResticProc : IResticProc
 
             // Output is consumed lazily: the process keeps running while the caller iterates, and
             // stopping iteration early disposes the runner before the exit code is checked.
-            await using (ConfiguredCancelableAsyncEnumerable<string>.Enumerator enumerator = proc!.ReadOutputAsLinesAsync()
+            await using (ConfiguredCancelableAsyncEnumerable<string>.Enumerator enumerator = proc.ReadOutputAsLinesAsync()
                              .WithCancellation(cancellationToken)
                              .GetAsyncEnumerator())
             {
@@ -107,7 +107,7 @@ public partial class ResticProc : IResticProc
             // copy is run without --json.
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(
                 @"^snapshot (?<id>[0-9a-fA-F]{8}) of \[(?<folders>[^\[\]]+)\] at (?<time>\d\d\d\d-\d\d-\d\d \d\d:\d\d:\d\d.\d+ [+-]\d\d\d\d) \S+ by (?<user>.+)@(?<host>.+)$");
-            await using (ConfiguredCancelableAsyncEnumerable<string>.Enumerator enumerator = proc!.ReadOutputAsLinesAsync()
+            await using (ConfiguredCancelableAsyncEnumerable<string>.Enumerator enumerator = proc.ReadOutputAsLinesAsync()
                              .WithCancellation(cancellationToken)
                              .GetAsyncEnumerator())
             {
@@ -154,7 +154,7 @@ public partial class ResticProc : IResticProc
 
             proc.Start(cancellationToken);
 
-            await using (ConfiguredCancelableAsyncEnumerable<string>.Enumerator enumerator = proc!.ReadOutputAsLinesAsync()
+            await using (ConfiguredCancelableAsyncEnumerable<string>.Enumerator enumerator = proc.ReadOutputAsLinesAsync()
                              .WithCancellation(cancellationToken)
                              .GetAsyncEnumerator())
             {

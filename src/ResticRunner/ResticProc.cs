@@ -293,13 +293,11 @@ namespace ResticRunner
         bool summary = item.Contains("\"message_type\":\"statistics\"", StringComparison.OrdinalIgnoreCase);
         if (summary)
         {
-          var stats = JsonSerializer.Deserialize(item, ResticCommon.SourceGenerationContext.Default.DiffStatisticsModel);
-          yield return stats;
+          yield return JsonSerializer.Deserialize(item, ResticCommon.SourceGenerationContext.Default.DiffStatisticsModel);
         }
         else
         {
-          var change = JsonSerializer.Deserialize(item, ResticCommon.SourceGenerationContext.Default.DiffChangeModel);
-          yield return change;
+          yield return JsonSerializer.Deserialize(item, ResticCommon.SourceGenerationContext.Default.DiffChangeModel);
         }
       }
 
@@ -547,8 +545,7 @@ namespace ResticRunner
           { //progress
             continue;
           }
-          CopyMessageModel data = JsonSerializer.Deserialize(item, ResticCommon.SourceGenerationContext.Default.CopyMessageModel);
-          yield return data;
+          yield return JsonSerializer.Deserialize(item, ResticCommon.SourceGenerationContext.Default.CopyMessageModel);
           continue;
         }
         // Fatal lines are dropped here because the error text reaches the caller through WaitAsync
